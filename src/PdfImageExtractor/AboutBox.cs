@@ -20,6 +20,7 @@ namespace PdfImageExtractor
 
         public AboutBox()
         {
+            ClientSize = new Size(284, 99);
             lblTitle = new Label { AutoSize = true, Location = new Point(12, 12) };
             lblTitle.Font = new Font(Font, FontStyle.Bold);
             lblVersion = new Label { AutoSize = true, Location = new Point(12, 36) };
@@ -30,7 +31,6 @@ namespace PdfImageExtractor
             Controls.Add(btnOk);
             AcceptButton = btnOk;
             CancelButton = btnOk;
-            ClientSize = new Size(284, 99);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = false;
             MinimizeBox = false;

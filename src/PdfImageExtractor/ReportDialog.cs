@@ -21,6 +21,9 @@ namespace PdfImageExtractor
 
         public ReportDialog()
         {
+            // Set first, so the anchored controls below keep their places.
+            ClientSize = new Size(584, 257);
+
             lvResults = new ListView
                 {
                     View = View.Details,
@@ -45,7 +48,6 @@ namespace PdfImageExtractor
             Controls.Add(btnOk);
             AcceptButton = btnOk;
             CancelButton = btnOk;
-            ClientSize = new Size(584, 257);
             MinimizeBox = false;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;

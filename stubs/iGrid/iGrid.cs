@@ -56,7 +56,7 @@ namespace TenTec.Windows.iGridLib
         {
         }
 
-        /// <summary>Alignment of the header text, applied by <see cref="iGrid.EndUpdate"/>.</summary>
+        /// <summary>Alignment of the header text; a ListView aligns a header as its cells.</summary>
         public iGContentAlignment TextAlign { get; set; }
     }
 
@@ -373,7 +373,7 @@ namespace TenTec.Windows.iGridLib
     /// </summary>
     public class iGrid : ListView, ISupportInitialize
     {
-        private readonly ToolTip _toolTip = new ToolTip();
+        private readonly ToolTip _toolTip = new ToolTip { ShowAlways = true };
         private ListViewItem.ListViewSubItem _toolTipCell;
 
         /// <summary>Creates an empty grid.</summary>
@@ -437,18 +437,6 @@ namespace TenTec.Windows.iGridLib
             set { MultiSelect = value == iGSelectionMode.MultiExtended; }
         }
 
-        /// <summary>Ends an update and applies the header styles.</summary>
-        public new void EndUpdate()
-        {
-            for (int i = 0; i < Cols.Count; i++)
-            {
-                var style = Cols[i].ColHdrStyle;
-                Cols[i].Header.TextAlign = style != null && style.TextAlign == iGContentAlignment.MiddleCenter
-                    ? HorizontalAlignment.Center : HorizontalAlignment.Left;
-            }
-            base.EndUpdate();
-        }
-
         /// <summary>Height that fits one line of the grid's font.</summary>
         public int GetPreferredRowHeight(bool includeCellText, bool includeRowText)
         {
@@ -488,7 +476,7 @@ namespace TenTec.Windows.iGridLib
             return base.IsInputKey(keyData);
         }
 
-        /// <summary>Shows the tooltip of the cell under the mouse.</summary>
+        /// <summary>Shows the tooltip text of the cell under the mouse.</summary>
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
@@ -503,7 +491,10 @@ namespace TenTec.Windows.iGridLib
                 handler(this, args);
                 text = args.Text;
             }
-            _toolTip.SetToolTip(this, text);
+            if (string.IsNullOrEmpty(text))
+                _toolTip.Hide(this);
+            else
+                _toolTip.Show(text, this, e.X, e.Y + Cursor.Size.Height, _toolTip.AutoPopDelay);
         }
     }
 }
