@@ -281,7 +281,7 @@ namespace PdfImageExtractor
             form.Dispose();
         }
 
-        private async void OnExtractButtonClickImpl()
+        private async Task OnExtractButtonClickImpl()
         {
             List<string> pdfPaths = ctlFileSelector.SelectedFiles;
             // Nothing selected: no prompt, no progress display, no report.
@@ -534,13 +534,13 @@ namespace PdfImageExtractor
 
         // ReSharper disable once AsyncVoidMethod
         [SuppressMessage("ReSharper", "AsyncVoidMethod")]
-        private void OnExtractButtonClick(object sender, EventArgs eventArgs)
+        private async void OnExtractButtonClick(object sender, EventArgs eventArgs)
         {
             try
             {
-                // The method is async void and is not awaited, so this catch sees only exceptions
-                // thrown before its first await; the method's own try blocks handle the rest.
-                OnExtractButtonClickImpl();
+                // Awaited, so exceptions thrown anywhere in the run, before or after its first
+                // await, reach this catch.
+                await OnExtractButtonClickImpl();
             }
             catch (Exception exception)
             {
