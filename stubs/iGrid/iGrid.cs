@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace TenTec.Windows.iGridLib
@@ -111,7 +110,7 @@ namespace TenTec.Windows.iGridLib
         {
             Header = header;
             CellStyle = defaultCol.CellStyle;
-            ColHdrStyle = defaultCol.ColHdrStyle ?? new iGColHdrStyle(false);
+            ColHdrStyle = defaultCol.ColHdrStyle;
             _width = header.Width;
         }
 
