@@ -162,6 +162,10 @@ namespace PdfImageExtractor
                 {
                     // Failed to save - Wrong or bad directory
                 }
+                catch (UnauthorizedAccessException)
+                {
+                    // No right to write in the directory
+                }
                 finally
                 {
                     DeleteFileNoErrors(testImagePath);  // Delete the test file
@@ -181,6 +185,10 @@ namespace PdfImageExtractor
             {
                 return false;
             }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
 
             string testPath = Path.Combine(directoryPath, string.Format("{0}_p{1:00}_{2}.{3}", imagePrefix, 1, 1, "png"));
             bool success = false;
@@ -192,6 +200,10 @@ namespace PdfImageExtractor
             catch (IOException)
             {
                 // Failed to save - Wrong or bad directory
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // No right to write in the directory
             }
             finally
             {

@@ -87,6 +87,27 @@ namespace PdfImageExtractor.Tests
         }
 
         [Fact]
+        public void DocumentGivenByBareNameHasItsImagesWrittenBesideIt()
+        {
+            var builder = new PdfDocumentBuilder();
+            builder.AddPage(200, 200).AddJpeg(MakeImage(ImageFormat.Jpeg), new PdfRectangle(10, 10, 90, 70));
+            File.WriteAllBytes(Path.Combine(_folder, "bare.pdf"), builder.Build());
+            string currentDirectory = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = _folder;
+            try
+            {
+                var result = ImageExtractor.ExtractImagesFromFile("bare.pdf", "image", null, true);
+
+                Assert.Equal(DocumentProcessingStatus.Success, result.Result);
+                Assert.True(File.Exists(Path.Combine(_folder, "image_p01_0.jpg")));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = currentDirectory;
+            }
+        }
+
+        [Fact]
         public void DocumentThatNeedsAPasswordIsReportedAsPasswordProtected()
         {
             string pdfPath = WriteRawPdf("locked.pdf", "",
@@ -155,6 +176,34 @@ namespace PdfImageExtractor.Tests
 
             Assert.Equal(Path.Combine(_folder, "Report 2_images"), GetPdfImageFolderPath(pdfPath, out imagesExist));
             Assert.True(imagesExist);
+        }
+
+        private static void Run(string command, string arguments)
+        {
+            using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(command, arguments) { UseShellExecute = false, RedirectStandardError = true }))
+                process.WaitForExit();
+        }
+
+        [Fact]
+        public void NoImageFolderInAFolderThatCannotBeWritten()
+        {
+            string readOnlyFolder = Directory.CreateDirectory(Path.Combine(_folder, "read only")).FullName;
+            string pdfPath = Path.Combine(readOnlyFolder, "Report 2.pdf");
+            File.WriteAllText(pdfPath, "");
+            Directory.CreateDirectory(Path.Combine(readOnlyFolder, "Report_images"));
+            // chmod keeps other users out; root is kept out only by the immutable flag.
+            Run("chmod", "-R a-w \"" + readOnlyFolder + "\"");
+            Run("chattr", "-R +i \"" + readOnlyFolder + "\"");
+            try
+            {
+                bool imagesExist;
+                Assert.Null(GetPdfImageFolderPath(pdfPath, out imagesExist));
+            }
+            finally
+            {
+                Run("chattr", "-R -i \"" + readOnlyFolder + "\"");
+                Run("chmod", "-R u+w \"" + readOnlyFolder + "\"");
+            }
         }
 
         [Fact]

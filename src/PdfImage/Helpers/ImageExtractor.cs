@@ -33,7 +33,7 @@ namespace PdfImage.Helpers
         public static PdfImageExtractor.DocumentProcessingResult ExtractImagesFromFile(string pdfPath, string outputFilePrefix, string outputFolder, bool overwriteExistingFiles)
         {
             outputFilePrefix = outputFilePrefix ?? Path.GetFileNameWithoutExtension(pdfPath);
-            outputFolder = string.IsNullOrEmpty(outputFolder) ? Path.GetDirectoryName(pdfPath) : outputFolder;
+            outputFolder = string.IsNullOrEmpty(outputFolder) ? Path.GetDirectoryName(Path.GetFullPath(pdfPath)) : outputFolder;
 
             var listener = new ImageExtractor(outputFilePrefix, outputFolder, overwriteExistingFiles);
             PdfReader reader = null;
