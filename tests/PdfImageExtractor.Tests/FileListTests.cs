@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using JaldeNia.Collections;
 using JaldeNia.IO;
@@ -182,6 +183,32 @@ namespace PdfImageExtractor.Tests
 
             Assert.Throws<OperationCanceledException>(
                 () => FileFolderHelpers.GetDirectoryFiles(_folder, true, matchers, new CancellationToken(true)));
+        }
+
+        [Fact]
+        public void FailedFolderScanIsShownAndLogged()
+        {
+            var failure = new UnauthorizedAccessException("scan denied " + Guid.NewGuid());
+            var shown = new List<string>();
+            var closer = new System.Windows.Forms.Timer { Interval = 50 };
+            closer.Tick += (s, e) =>
+                {
+                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        shown.Add(box.Text);
+                        box.Close();
+                    }
+                };
+            closer.Start();
+            var finish = typeof(FileSelector).GetMethod("FinishLoadingFilesFromFolder", BindingFlags.Instance | BindingFlags.NonPublic,
+                                                       null, new[] { typeof(Task<List<string>>) }, null);
+
+            finish.Invoke(_selector, new object[] { Task.FromException<List<string>>(failure) });
+            closer.Dispose();
+
+            Assert.Equal(0, _selector.SelectedFileCount);
+            Assert.Equal(new[] { Properties.Resources.AppTitle }, shown);
+            Assert.Contains(failure.Message, File.ReadAllText(AppHelpers.GetUserFilePath("Log", "Log.txt")));
         }
 
         [Fact]

@@ -62,6 +62,12 @@ namespace PdfImageExtractor.Tests
 
             var links = label.Links.Cast<LinkLabel.Link>().Select(l => Tuple.Create(l.Start, l.Length, (string)l.LinkData));
             Assert.Equal(new[] { Tuple.Create(6, 21, "http://www.site.example/0260"), Tuple.Create(32, 19, "http://docs.example") }, links);
+
+            // A base URL found inside a link that another base URL has made is not linked again.
+            label.Text = "See www.site.example and site.example.";
+            CommonControlHelpers.SetLinkLabelHyperlinks(label, new[] { "www.site.example", "site.example" });
+            links = label.Links.Cast<LinkLabel.Link>().Select(l => Tuple.Create(l.Start, l.Length, (string)l.LinkData));
+            Assert.Equal(new[] { Tuple.Create(4, 16, "http://www.site.example"), Tuple.Create(25, 12, "http://site.example") }, links);
         }
 
         [Fact]

@@ -90,6 +90,8 @@ namespace PdfImageExtractor.Tests
             Assert.Equal(50, progress.GetTotalPercentInt(0));
             Assert.Equal(62, progress.GetTotalPercentInt(50));
             Assert.Equal(0.625, progress.GetTotalPercentDouble(50));
+            Assert.Equal(25, progress.GetThisStepPercentInt(50));
+            Assert.Equal(0.25, progress.GetThisStepPercentDouble(50));
         }
 
         [Fact]
@@ -123,6 +125,13 @@ namespace PdfImageExtractor.Tests
             embedded.IncrementUpTo(6);
             Assert.Equal(60, progress.Value);
             Assert.Equal(80, progress.GetTotalPercentInt(progress.Value));
+
+            // Moving back to the step and running the embedded work again moves it again.
+            progress.FirstStep();
+            progress.NextStep();
+            embedded.FirstStep();
+            embedded.IncrementUpTo(4);
+            Assert.Equal(40, progress.Value);
         }
 
         [Fact]
@@ -226,6 +235,20 @@ namespace PdfImageExtractor.Tests
 
             Assert.True(allReceived.Wait(5000));
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, received);
+        }
+
+        [Fact]
+        public void DroppedTimedProgressIsCollected()
+        {
+            WeakReference reference = null;
+            var thread = new Thread(() => reference = new WeakReference(new TimedProgress<SimpleProgressInfo>(TimeSpan.FromMilliseconds(20))));
+            thread.Start();
+            thread.Join();
+
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Assert.False(reference.IsAlive);
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace JaldeNia.Logging
         #region Singleton implementation
 
         private static LogWriter instance;
+        private static readonly object instanceLock = new object();
 
         private LogWriter()
         {
@@ -41,11 +42,16 @@ namespace JaldeNia.Logging
         public static LogWriter Instance
         {
             get {
-                if (instance == null)
+                // Locked so that threads reading it at once on first use share one writer and
+                // one queue.
+                lock (instanceLock)
                 {
-                    instance = new LogWriter();
+                    if (instance == null)
+                    {
+                        instance = new LogWriter();
 
-                    logQueue = new Queue<Log>();
+                        logQueue = new Queue<Log>();
+                    }
                 }
 
                 return instance;

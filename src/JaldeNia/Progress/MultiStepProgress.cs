@@ -115,9 +115,9 @@ namespace JaldeNia.Progress
 
             if (_steps[_currentStep].Total > 0)
             {
-                // Scaled by PercentOfTotal, not by 100: value 50 of 200 with PercentOfTotal 30
-                // gives 7. A step with Total 0 reports 100.
-                return Convert.ToInt32(Math.Truncate((value * _steps[_currentStep].PercentOfTotal) / _steps[_currentStep].Total));
+                // Value 50 of 200 gives 25, whatever the step's share of the whole. A step with
+                // Total 0 reports 100.
+                return Convert.ToInt32(Math.Truncate((value * 100d) / _steps[_currentStep].Total));
             }
 
             return 100;
@@ -132,7 +132,7 @@ namespace JaldeNia.Progress
 
             if (_steps[_currentStep].Total > 0)
             {
-                return ((value * _steps[_currentStep].PercentOfTotal) / _steps[_currentStep].Total) / 100d;
+                return ((value * 100d) / _steps[_currentStep].Total) / 100d;
             }
 
             return 1;
@@ -481,13 +481,13 @@ namespace JaldeNia.Progress
                 // onto this step's value.
                 newStep.Total = 100;
 
-                int lastProgressValue = 0;
                 int thisStepIndex = _steps.Count;
 
                 newStep.EmbeddedProgress.ProgressChanged += (sender, args) =>
                 {
-                    // Events from the embedded progress are dropped unless this step is current.
-                    if (thisStepIndex != _currentStep)
+                    // Events from the embedded progress are dropped unless this step is current,
+                    // and for good once a Reset has put other steps in its place.
+                    if (thisStepIndex != _currentStep || _steps[thisStepIndex] != newStep)
                     {
                         return;
                     }
@@ -502,9 +502,10 @@ namespace JaldeNia.Progress
 
                         int value = progress.GetTotalPercentInt(args.Value);
 
-                        if (value > lastProgressValue)
+                        // Compared with the step's own value, which MoveToStep resets, so the
+                        // embedded work runs again after moving back to this step.
+                        if (value > _value)
                         {
-                            lastProgressValue = value;
                             IncrementUpTo(value);
                         }
                     }

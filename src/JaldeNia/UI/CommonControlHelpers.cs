@@ -122,8 +122,8 @@ namespace JaldeNia.UI
 				int index = 0;
 				int start;
 				// The search starts again after each match and its path, so overlapping hits of
-				// the same base URL are never linked twice. Different base URLs that overlap each
-				// other can still both add links.
+				// the same base URL are never linked twice. A hit that overlaps a link of another
+				// base URL is skipped, since a LinkLabel can't hold overlapping links.
 				while( ( start = text.IndexOf( surl, index ) ) >= 0 )
 				{
 					// The match must begin exactly at the end of the base URL, and the Index check
@@ -162,6 +162,8 @@ namespace JaldeNia.UI
 						start -= HttpsScheme.Length;
 						length += HttpsScheme.Length;
 					}
+					if( linkLabel.Links.Cast< LinkLabel.Link >().Any( link => start < link.Start + link.Length && link.Start < start + length ) )
+						continue;
 					linkLabel.Links.Add( start, length, fullUrl );
 				}
 			}

@@ -739,13 +739,15 @@ namespace JaldeNia.UI
         /// </summary>
 	    private void	FinishLoadingFilesFromFolder(Task<List<string>>	previousTask)
 	    {
-            // A faulted or canceled task does not add files; both paths fall through to
-            // StopLongOperation so the UI is re-enabled and the long-operation fields are reset.
+            // A faulted or canceled task does not add files; a fault is shown and logged. Both
+            // paths fall through to StopLongOperation so the UI is re-enabled and the
+            // long-operation fields are reset.
             if(previousTask.IsFaulted)
             {
                 if(previousTask.Exception != null)
                 {
                     var exceptionObj = previousTask.Exception.Flatten().InnerException;
+                    PdfImageExtractor.AppExceptionHandler.HandleException(exceptionObj);
                 }
             }
             else if(previousTask.IsCanceled)

@@ -31,7 +31,9 @@ namespace JaldeNia.Threading.Progress
 
             _progressInfoQueue = new Queue<T>();
             // First tick comes one interval after construction; ticks run on thread-pool threads.
-            _timer = new Timer(TimerCallback, null, pollingInterval, pollingInterval);
+            // The timer holds this object only weakly, so a dropped one is still finalized and
+            // its finalizer stops the timer.
+            _timer = new Timer(TimerCallback, new WeakReference(this), pollingInterval, pollingInterval);
         }
 
         ~TimedProgress()
@@ -65,9 +67,13 @@ namespace JaldeNia.Threading.Progress
             }
         }
 
-        private void TimerCallback(object state)
+        private static void TimerCallback(object state)
         {
-            ProcessUpdate();
+            var progress = (TimedProgress<T>)((WeakReference)state).Target;
+            if (progress != null)
+            {
+                progress.ProcessUpdate();
+            }
         }
 
         private void ProcessUpdate()
