@@ -132,7 +132,7 @@ namespace JaldeNia.Progress
 
             if (_steps[_currentStep].Total > 0)
             {
-                return ((value * 100d) / _steps[_currentStep].Total) / 100d;
+                return (double)value / _steps[_currentStep].Total;
             }
 
             return 1;
