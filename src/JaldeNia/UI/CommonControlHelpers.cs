@@ -104,46 +104,46 @@ namespace JaldeNia.UI
 			// a URL can contain but wouldn't be commonly terminated with in the last instance.
 			var pathRegEx = new Regex( @"(?:\/(?:([\w\d\?\-=#:%@&;.])+))*(?<![.,?!-])", RegexOptions.Compiled );
 
-			foreach( string sourceSurl in baseUrls )
+			foreach( string sourceUrl in baseUrls )
 			{
 				// Null entries and entries shorter than 2 characters are skipped rather than
 				// rejected. A single-character URL would be reduced to an empty string once its
 				// trailing slash is removed.
-				if( sourceSurl == null ) continue;
+				if( sourceUrl == null ) continue;
 				// Skip base URLs that are too short to be used.
-				if( sourceSurl.Length < 2 ) continue;
+				if( sourceUrl.Length < 2 ) continue;
 
-				string surl = sourceSurl;
+				string baseUrl = sourceUrl;
 				// Removing the trailing slash lets the path regex below match a path that starts
 				// with that slash.
-				if( surl[surl.Length - 1] == '/' )
-					surl = surl.Remove( surl.Length - 1 );
+				if( baseUrl[baseUrl.Length - 1] == '/' )
+					baseUrl = baseUrl.Remove( baseUrl.Length - 1 );
 
 				int index = 0;
 				int start;
 				// The search starts again after each match and its path, so overlapping hits of
 				// the same base URL are never linked twice. A hit that overlaps a link of another
 				// base URL is skipped, since a LinkLabel can't hold overlapping links.
-				while( ( start = text.IndexOf( surl, index ) ) >= 0 )
+				while( ( start = text.IndexOf( baseUrl, index ) ) >= 0 )
 				{
 					// The match must begin exactly at the end of the base URL, and the Index check
 					// below enforces this. The regex can match an empty string, so Success alone
 					// doesn't mean a path follows.
-					Match path = pathRegEx.Match( text, start + surl.Length );
+					Match path = pathRegEx.Match( text, start + baseUrl.Length );
 					string fullUrl = String.Empty;
-					if( surl.StartsWith( HttpScheme ) || surl.StartsWith( HttpsScheme ) )
-						fullUrl = surl;
+					if( baseUrl.StartsWith( HttpScheme ) || baseUrl.StartsWith( HttpsScheme ) )
+						fullUrl = baseUrl;
 					else
-						fullUrl = protocol + "://" + surl;
+						fullUrl = protocol + "://" + baseUrl;
 
 					// Length to highlight.
-					int length = surl.Length;
+					int length = baseUrl.Length;
 
-					// Move the index to the end of the surl.
-					index = start + surl.Length;
+					// Move the index to the end of the base URL.
+					index = start + baseUrl.Length;
 
 					// If a path immediately follows the base URL, use it in the URL.
-					if( path.Success && path.Index == start + surl.Length && path.Value.Length > 0 )
+					if( path.Success && path.Index == start + baseUrl.Length && path.Value.Length > 0 )
 					{
 						fullUrl += path.Value;
 						length += path.Value.Length;
