@@ -30,10 +30,10 @@ namespace JaldeNia.Progress
         {
             // Copied first so a handler removed on another thread between check and call cannot
             // cause a null reference.
-            var newStep = StepChanged;
-            if (newStep != null)
+            var handler = StepChanged;
+            if (handler != null)
             {
-                newStep(this, e);
+                handler(this, e);
             }
         }
 
