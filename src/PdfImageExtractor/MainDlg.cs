@@ -453,7 +453,7 @@ namespace PdfImageExtractor
             lblFiles.Text = Properties.Resources.MainDialogue_Label_FileList;
 
             // File Selector
-            ctlFileSelector.LocalizableStrings.SelectFilesDialogTitle = Properties.Resources.MainDialogue_AddWordFiles_Title;
+            ctlFileSelector.LocalizableStrings.SelectFilesDialogTitle = Properties.Resources.MainDialogue_AddFiles_Title;
             ctlFileSelector.LocalizableStrings.SelectFolderDialogTitle = Properties.Resources.MainDialogue_AddFromFolder_Title;
 
             // Controls
@@ -491,18 +491,18 @@ namespace PdfImageExtractor
                 {
                     try
                     {
-                        var smp = sender as JaldeNia.Progress.SimpleProgress;
-                        if (smp == null) return;
+                        var simpleProgress = sender as JaldeNia.Progress.SimpleProgress;
+                        if (simpleProgress == null) return;
 
                         // Current % completion for the total job
-                        int percent = smp.GetTotalPercentInt(args.Value);
+                        int percent = simpleProgress.GetTotalPercentInt(args.Value);
                         // Text is updated only when the whole-number percentage rises, which
                         // limits redraws to about one per percent.
                         if (percent > _lastProgressValue)
                         {
                             _lastProgressValue = percent;
 
-                            string message = string.Format(Properties.Resources._Std_Progress_ProcessingMultipleDocuments, smp.Value, smp.Total, percent);
+                            string message = string.Format(Properties.Resources._Std_Progress_ProcessingMultipleDocuments, simpleProgress.Value, simpleProgress.Total, percent);
                             ctlProgressIndicator.Text = message;
 
                             // Pumps pending messages so the new text paints while progress is

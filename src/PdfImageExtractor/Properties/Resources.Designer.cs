@@ -193,9 +193,9 @@ namespace PdfImageExtractor.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Select PDF documents.
         /// </summary>
-        internal static string MainDialogue_AddWordFiles_Title {
+        internal static string MainDialogue_AddFiles_Title {
             get {
-                return ResourceManager.GetString("MainDialogue_AddWordFiles_Title", resourceCulture);
+                return ResourceManager.GetString("MainDialogue_AddFiles_Title", resourceCulture);
             }
         }
         
