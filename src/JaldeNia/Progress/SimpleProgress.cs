@@ -131,7 +131,7 @@ namespace JaldeNia.Progress
             // gives 67.
             if (_total < value)
                 return 100;
-            return Convert.ToInt32((double)value * 100d / _total);
+            return Convert.ToInt32(value * 100d / _total);
         }
 
         /// <summary>

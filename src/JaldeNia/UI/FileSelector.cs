@@ -9,7 +9,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using Microsoft.Win32;
 using TenTec.Windows.iGridLib;
 
 using JaldeNia.IO;
