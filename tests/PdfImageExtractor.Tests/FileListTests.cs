@@ -17,7 +17,7 @@ using Xunit;
 namespace PdfImageExtractor.Tests
 {
     /// <summary>
-    /// The file-list jobs, below the modal dialogs that the buttons open: the tests call the
+    /// The file-list actions, below the modal dialogs that the buttons open: the tests call the
     /// handlers the buttons call and answer the confirmation events themselves.
     /// </summary>
     public class FileListTests : IDisposable
