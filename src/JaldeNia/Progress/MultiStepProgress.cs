@@ -56,13 +56,13 @@ namespace JaldeNia.Progress
 
             // Copied so later changes to the caller's sequence have no effect. These are real
             // steps, so AddStep appends to them.
-            var arraySteps = new List<ProgressStep>(steps);
-            if (arraySteps.Count == 0)
+            var stepList = new List<ProgressStep>(steps);
+            if (stepList.Count == 0)
             {
                 throw new ArgumentException("At least 1 step must be added.");
             }
 
-            _steps = arraySteps;
+            _steps = stepList;
         }
 
         #endregion
