@@ -949,35 +949,35 @@ namespace JaldeNia.UI
         /// Handles SelctionChanged event for the selection list
         /// </summary>
         /// <param name="sender"></param>
-        /// <param name="_args"></param>
-        private void    OnFileListGridSelectionChanged(object sender,EventArgs _args)
+        /// <param name="args"></param>
+        private void    OnFileListGridSelectionChanged(object sender,EventArgs args)
         {
             OnDocumentListUpdate();
         }
         /// <summary>
-        /// docAddButton Click event handler
+        /// btnAddFiles Click event handler
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="args"></param>
         private void    OnAddDocumentButtonClick(object sender, EventArgs args)
         {
-            string	tmpMasks = String.Empty;
+            string	dialogFilter = String.Empty;
 
             //Create a list of mask that will be used to select
             //supported file types.
             foreach(var filter in FileFilters)
             {
                 //Multiple filters
-                if(tmpMasks != String.Empty)
+                if(dialogFilter != String.Empty)
                 {
-                    tmpMasks += "|";
+                    dialogFilter += "|";
                 }
-                tmpMasks += string.Format("{0}|{1}",filter.Title,filter.Mask);
+                dialogFilter += string.Format("{0}|{1}",filter.Title,filter.Mask);
             }
 
             CommonControlHelpers.SelectFiles(this.openFileDialog1,
                                              LocalizableStrings.SelectFilesDialogTitle,
-                                             tmpMasks,
+                                             dialogFilter,
                                              AddFilesToFileGrid,
                                              true,
                                              true);
@@ -1073,10 +1073,10 @@ namespace JaldeNia.UI
 				}
 		    
                 //Document masks which are allowed to be loaded
-                var	tmpMasks = String.Join("; ",this.FileFilters.Select((f) => {return f.Mask;}));
+                var	masks = String.Join("; ",this.FileFilters.Select((f) => {return f.Mask;}));
                     
                 //Create file extension regular expressions based on the mask passed in
-                var extensionMatchers = FileFolderHelpers.GetDocumentExtensionRegexMatchers(tmpMasks);
+                var extensionMatchers = FileFolderHelpers.GetDocumentExtensionRegexMatchers(masks);
 
                 // Enabled states are captured before any control is disabled, so the restore after
                 // loading returns each control to the state it had before the operation rather
